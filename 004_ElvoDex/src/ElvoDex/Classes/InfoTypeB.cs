@@ -1,0 +1,17 @@
+namespace ElvoDex.Classes
+{
+	public class InfoTypeB
+	{
+		public readonly byte[] ATQB;
+
+		public readonly byte[] ATTRIB;
+
+		public InfoTypeB(RTPInfoTypeB B)
+		{
+			ATQB = new byte[B.acATQB.Length];
+			global::System.Buffer.BlockCopy(B.acATQB, 0, ATQB, 0, B.acATQB.Length);
+			ATTRIB = new byte[B.ucATTRIBLength];
+			global::System.Buffer.BlockCopy(B.acATTRIB, 0, ATTRIB, 0, B.ucATTRIBLength);
+		}
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Runtime.Serialization;
+using ElvoDex.Classes;
+
+namespace ElvoDex.Exceptions
+{
+    public class RTPException : Exception
+    {
+        #region Class Variables
+        private readonly RTPStatusC status;
+        #endregion
+
+        #region Constructors
+        public RTPException(RTPStatusC status)
+            : base()
+        {
+            this.status = status;
+            HResult = -2147483642;
+        }
+
+        public RTPException(RTPStatusC status, String message)
+            : base(message)
+        {
+            this.status = status;
+            HResult = -2147483642;
+        }
+
+        public RTPException(RTPStatusC status, String message, Exception innerException)
+            : base(message, innerException)
+        {
+            this.status = status;
+            HResult = -2147483642;
+        }
+
+        public RTPException(RTPStatusC status, SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            this.status = status;
+            HResult = -2147483642;
+        }
+        #endregion
+
+        #region Other Methods
+        public RTPStatusC getRTPStatus()
+        {
+            return status;
+        }
+        #endregion
+    }
+}
