@@ -1,4 +1,3 @@
-using ElvoDex.Utils;
 using System.Runtime.InteropServices;
 
 using ElvoDex;

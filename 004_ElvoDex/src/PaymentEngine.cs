@@ -8,7 +8,7 @@ using Zalmetix.Payment.Classes;
 using ElvoDex.Interfaces;
 using ElvoDex.Classes;
 using ElvoDex.Exceptions;
-using ZalmetixRTPNative;
+using static ElvoDex.ZalmetixRTPNative;
 using System.Runtime.InteropServices;
 
 namespace ElvoDex
@@ -133,6 +133,7 @@ namespace ElvoDex
             _language = language;
             _tracer.TraceVerbose("set Language = " + _language);
             messages = new stringContent(_language);
+            _device.setLanguage(_language);
         }
         public void setLanguage(Dictionary<stringContent.msg, string[]> dictionary)
         {

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using ElvoDex.Exceptions;
 using System.Text;
+using static ElvoDex.ZalmetixRTPNative;
 
 namespace ElvoDex.Classes
 {
@@ -801,6 +802,7 @@ namespace ElvoDex.Classes
 		public void setLanguage(stringContent.Language language)
 		{
 			this._language = language;
+			RTPStatusC.Instance().ChangeLanguage(_language);
 		}
 
 

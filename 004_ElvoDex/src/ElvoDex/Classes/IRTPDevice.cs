@@ -108,6 +108,8 @@ namespace ElvoDex.Classes
 
         void close();
 
+        void setLanguage(stringContent.Language language);
+
     }
 
     public struct RTPInfoTypeA

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zalmetix.Configuration;
 
 namespace ElvoDex.Classes
 {
@@ -25,7 +24,7 @@ namespace ElvoDex.Classes
         }
         public static RTPStatusC Instance(RTPStatus status)
         {
-            RTPStatusC sc = Instance();
+            RTPStatusC sc = new RTPStatusC();
             sc.setStatus(status);
             return sc;
         }
@@ -33,7 +32,7 @@ namespace ElvoDex.Classes
         /// <summary>
         /// Dictionary that holds all the status descriptions
         /// </summary>
-        private Dictionary<RTPStatus, string[]> _activeDictionary = LoadDictionaryStatusDutch();
+        private static Dictionary<RTPStatus, string[]> _activeDictionary = LoadDictionaryStatusDutch();
 
         private RTPStatusC()
         {

@@ -31,6 +31,41 @@ namespace ElvoDex
         public const int MAX_BUZZER_PATTERNS = 10;
         public const int MAX_LED_PATTERNS = 10;
 
+        /// <summary>
+        /// USB device descriptor as listed by RTPlistUSB, a linked list ended by a null next
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct RTPUsbDescNative
+        {
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+            public byte[] manufacturer;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+            public byte[] productName;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+            public byte[] serialNumber;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+            public byte[] canonicalId;
+            public IntPtr next;
+        }
+
+        /// <summary>
+        /// Token as answered by RTPwaitForTokenResponse
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct RTPTokenInfo
+        {
+            public int UIDLen;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+            public byte[] UID;
+            public int tokenLength;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+            public byte[] token;
+            public int tokenVersion;
+            public int extraLen;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+            public byte[] extraInfo;
+        }
+
         [DllImport("ZalmetixRTP.dll")]
         public static extern IntPtr RTPopenSerial([In, MarshalAs(UnmanagedType.LPStr)] string portname, int baudrate);
 
