@@ -197,7 +197,6 @@ namespace TaldaRen
                 SendTimeout = TimeSpan.FromMilliseconds(networkTimeout),
                 BypassProxyOnLocal = false,
                 TransactionFlow = false,
-                HostNameComparisonMode = HostNameComparisonMode.StrongWildcard,
                 MaxBufferPoolSize = 524288,
                 MaxReceivedMessageSize = 65536,
                 MessageEncoding = WSMessageEncoding.Text,
