@@ -70,7 +70,7 @@ namespace ElvoDex.Classes
                 if (!Directory.Exists(AppDataPath))
                     Directory.CreateDirectory(AppDataPath);
 
-                TextWriterTraceListener listener = new TextWriterTraceListener(AppDataPath + @"\payter_PE_logging.txt");
+                TextWriterTraceListener listener = new TextWriterTraceListener(Path.Combine(AppDataPath, "payter_PE_logging.txt"));
                 Trace.Listeners.Add(listener);
                 System.Timers.Timer flushTimer = new System.Timers.Timer(500);
                 flushTimer.Elapsed += (sender, args) => listener.Flush();
@@ -473,8 +473,8 @@ namespace ElvoDex.Classes
         internal readonly BufferSettings BufSettings;
 
         private const string DbPassword = "<DB_PASSWORD>";
-        private static readonly string AppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Payter\Jaldanex";
-        private static readonly string DbPath = AppDataPath + @"\payter.db";
+        private static readonly string AppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Payter", "Jaldanex");
+        private static readonly string DbPath = Path.Combine(AppDataPath, "payter.db");
         private const string DbTableName = "transactions";
 
         private readonly Thread _workerThread;
