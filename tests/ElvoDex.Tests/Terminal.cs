@@ -17,7 +17,9 @@ namespace ElvoDex.Tests
 
         static Terminal()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "elvodex-" + Guid.NewGuid()));
+            string config = Path.Combine(Path.GetTempPath(), "elvodex-" + Guid.NewGuid());
+            Directory.CreateDirectory(config);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             Output = new FileStream(OutputPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             dup2((int)Output.SafeFileHandle.DangerousGetHandle(), 1);
         }
