@@ -44,7 +44,7 @@ namespace ElvoDex.Tests
         }
 
         [Fact]
-        public void FailingInsertThrowsAfterRollingBack()
+        public void FailingStatementsThrowAfterRollingBack()
         {
             var db = NewDb(out _);
             db.InsertSingle("items", Columns, Types, new List<object> { "tea", 200 });
@@ -52,6 +52,9 @@ namespace ElvoDex.Tests
             Assert.ThrowsAny<Exception>(() => db.InsertSingle("items", Columns, Types, new List<object> { "tea", 1 }));
             Assert.ThrowsAny<Exception>(() => db.InsertMultiple("items", Columns, Types, 2,
                 new List<object[]> { new object[] { "soup", 450 }, new object[] { "tea", 100 } }));
+            Assert.ThrowsAny<Exception>(() => db.QueryNoResult("INSERT INTO items (name, amount) VALUES ('tea', {0})", 5));
+            Assert.ThrowsAny<Exception>(() => db.Query("SELECT * FROM missing"));
+            Assert.ThrowsAny<Exception>(() => db.Query("SELECT * FROM missing", "missing", new Dictionary<string, string>()));
 
             List<object[]> rows = db.Query("SELECT name, amount FROM items");
             Assert.Single(rows);

@@ -72,7 +72,8 @@ namespace ElvoDex.Tests
             TokenInfo token = Token();
             Assert.Equal("04A1B2C3", token.getUidStringHex());
             Assert.Equal("0102030405060708", token.getTokenStringHex());
-            Assert.Equal(0x04A1B2C3000000L.ToString(), token.getUidStringDec());
+            Assert.Equal(0x04A1B2C3L.ToString(), token.getUidStringDec());
+            Assert.Equal("4759477275222530853130", new TokenInfo { UID = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 } }.getUidStringDec());
 
             TokenInfo copy = TokenInfo.Deserialize(token.Serialize());
             Assert.Equal(token.UID, copy.UID);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using Zalmetix.DB.SQLite;
 
 namespace ElvoDex.Tests
 {
@@ -20,6 +21,11 @@ namespace ElvoDex.Tests
             string config = Path.Combine(Path.GetTempPath(), "elvodex-" + Guid.NewGuid());
             Directory.CreateDirectory(config);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            // a payment queue left by an earlier run, which the engine opens as it is
+            string queue = Path.Combine(config, "Payter", "Jaldanex");
+            Directory.CreateDirectory(queue);
+            new ZalmetixDbSqLite(Path.Combine(queue, "payter.db"), "<DB_PASSWORD>").QueryNoResult("CREATE TABLE transactions (uid INTEGER PRIMARY KEY AUTOINCREMENT, " +
+                "txn_time timestamp, guid TEXT, status INTEGER, aid INTEGER, amount INTEGER, payment_entry BLOB)");
             Output = new FileStream(OutputPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             dup2((int)Output.SafeFileHandle.DangerousGetHandle(), 1);
         }

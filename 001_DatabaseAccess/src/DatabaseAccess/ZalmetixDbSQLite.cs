@@ -88,6 +88,7 @@ namespace Zalmetix.DB.SQLite
                             _tracer.TraceVerbose("rolled back");
                             _tracer.TraceInfo(ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
+                            throw;
                         }
                     }
                 }
@@ -133,6 +134,7 @@ namespace Zalmetix.DB.SQLite
                             _tracer.TraceVerbose("rolled back");
                             _tracer.TraceInfo(ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
+                            throw;
                         }
                     }
                 }
@@ -169,6 +171,7 @@ namespace Zalmetix.DB.SQLite
                             _tracer.TraceVerbose("rolled back");
                             _tracer.TraceInfo(ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
+                            throw;
                         }
                     }
                 }

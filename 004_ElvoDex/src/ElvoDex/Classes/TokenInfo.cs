@@ -72,13 +72,13 @@ namespace ElvoDex.Classes
         /// </summary>
         public string getUidStringDec()
         {
-            byte[] buffer = new byte[8];
+            byte[] buffer = new byte[UID.Length + 1];
             System.Buffer.BlockCopy(UID, 0, buffer, 1, UID.Length);
 
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(buffer);
 
-            return BitConverter.ToInt64(buffer, 0).ToString();
+            return new System.Numerics.BigInteger(buffer, true, !BitConverter.IsLittleEndian).ToString();
         }
 
         public byte[] Serialize()

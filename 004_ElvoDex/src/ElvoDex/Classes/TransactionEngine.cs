@@ -93,7 +93,7 @@ namespace ElvoDex.Classes
             _peDb = new ZalmetixDbSqLite(DbPath, DbPassword, false);
 
             _peDb.QueryNoResult(   // Create table
-                string.Format("CREATE TABLE {0} ({1} INTEGER PRIMARY KEY AUTOINCREMENT, {2} timestamp, {3} TEXT, {4} INTEGER, {5} INTEGER, {6} INTEGER, {7} BLOB)",
+                string.Format("CREATE TABLE IF NOT EXISTS {0} ({1} INTEGER PRIMARY KEY AUTOINCREMENT, {2} timestamp, {3} TEXT, {4} INTEGER, {5} INTEGER, {6} INTEGER, {7} BLOB)",
                     DbTableName, "uid", "txn_time", "guid", "status", "aid", "amount", "payment_entry"));
 
             _workerThread = new Thread(PaymentCriticalWorker) { IsBackground = true };
@@ -247,7 +247,6 @@ namespace ElvoDex.Classes
                     {
                         workerTrace.TraceError("Detailed info: " + ex.InnerException.Message); 
                     }
-                    throw;
                 }
             } while (!stopWorkerThread);
         }
@@ -540,7 +539,18 @@ namespace ElvoDex.Classes
                 // only when there's no payments waiting and there are payments in the queue
             {
                 _tracer.TraceInfo("Start background payment thread to see if there's work to do");
-                Thread t = new Thread(PaymentRelaxedWorker){IsBackground = true};
+                Thread t = new Thread(() =>
+                {
+                    try
+                    {
+                        PaymentRelaxedWorker();
+                    }
+                    catch (Exception ex) // a database or deserialization error must not end the process
+                    {
+                        _tracer.TraceError("Background payment thread stopped: " + ex.Message);
+                        _isRelaxedThreadActive = false;
+                    }
+                }){IsBackground = true};
                 t.Start();
             }
         }

@@ -339,7 +339,10 @@ namespace TaldaRen
             }
             finally
             {
-                service.Close();
+                if (service.State == CommunicationState.Faulted)
+                    service.Abort();
+                else
+                    service.Close();
             }
         }
 
@@ -408,7 +411,10 @@ namespace TaldaRen
             }
             finally
             {
-                service.Close();
+                if (service.State == CommunicationState.Faulted)
+                    service.Abort();
+                else
+                    service.Close();
             }
         }
 
@@ -460,7 +466,10 @@ namespace TaldaRen
             }
             finally
             {
-                service.Close();
+                if (service.State == CommunicationState.Faulted)
+                    service.Abort();
+                else
+                    service.Close();
             }
         }
 
@@ -506,7 +515,10 @@ namespace TaldaRen
             }
             finally
             {
-                service.Close();
+                if (service.State == CommunicationState.Faulted)
+                    service.Abort();
+                else
+                    service.Close();
             }
         }
 
