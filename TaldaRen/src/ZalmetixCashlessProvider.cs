@@ -573,22 +573,3 @@ namespace TaldaRen
         }
     }
 }
-
-[System.Diagnostics.DebuggerStepThrough()]
-[System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-[System.ServiceModel.MessageContractAttribute(WrapperName="IsOnlineResponse", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
-public class IsOnlineResponse
-{
-    
-    [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=0)]
-    public System.Int32 IsOnlineResult;
-    
-    public IsOnlineResponse()
-    {
-    }
-    
-    public IsOnlineResponse(System.Int32 IsOnlineResult)
-    {
-        this.IsOnlineResult = IsOnlineResult;
-    }
-}
