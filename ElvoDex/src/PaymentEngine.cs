@@ -270,7 +270,7 @@ namespace ElvoDex
                         _device.setMessage(RTPDevice.Display.RTP_LCD_RETAILER, msg);
                         _device.setBuzzer(successBeeps);
                         _tracer.TraceInfo("No response! Report buffered.");
-                        TransactionDetailsBuffered transactionDetails = new TransactionDetailsBuffered("BUFFERED", "BUFFERED");
+                        TransactionDetailsBuffered transactionDetails = new TransactionDetailsBuffered(TransactionDetails.BufferedStatus, TransactionDetails.BufferedStatus);
                         Progress.Done(new PaymentDoneEventArgs(cents, tokenInfo.getUidStringHex(), transactionDetails));
                         return transactionDetails;
                     }
@@ -311,7 +311,7 @@ namespace ElvoDex
                         _device.setMessage(RTPDevice.Display.RTP_LCD_CUSTOMER, msg);
                         _device.setMessage(RTPDevice.Display.RTP_LCD_RETAILER, msg);
                         _device.setBuzzer(successBeeps);
-                        TransactionDetailsBuffered transactionDetails = new TransactionDetailsBuffered("BUFFERED", "BUFFERED");
+                        TransactionDetailsBuffered transactionDetails = new TransactionDetailsBuffered(TransactionDetails.BufferedStatus, TransactionDetails.BufferedStatus);
                         Progress.Done(new PaymentDoneEventArgs(cents, tokenInfo.getUidStringHex(), transactionDetails));
                         return transactionDetails;
                     }
@@ -413,7 +413,7 @@ namespace ElvoDex
                     _device.setLed(threeLeds);
                     Progress.Update(new PaymentEventArgs(PaymentEventArgs.Status.HostTxnStarted));
                     TransactionDetails balanceTxnDetails = _hostProvider.performGetBalanceTxn(tokenInfo);
-                    int cents = int.Parse(balanceTxnDetails.GetTransactionAttribute("BALANCE"));
+                    int cents = int.Parse(balanceTxnDetails.GetTransactionAttribute(TransactionDetails.BalanceKey));
                     Progress.Amount = cents;
                     decimal amount = (decimal)cents / 100m;
 

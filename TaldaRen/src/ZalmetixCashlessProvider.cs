@@ -84,10 +84,10 @@ namespace TaldaRen
 
             public override string GetTransactionAttribute(string key)
             {
-                if (key.Equals("PAYMENT_STATUS")) return _paymentStatusValue;
-                else if (key.Equals("BALANCE")) return NewBalance.ToString();
-                else if (key.Equals("TRX_REF")) return TrxRef;
-                else if (key.Equals("BUFFERED")) return _paymentStatusValue;
+                if (key.Equals(StatusKey)) return _paymentStatusValue;
+                else if (key.Equals(BalanceKey)) return NewBalance.ToString();
+                else if (key.Equals(TransactionRef)) return TrxRef;
+                else if (key.Equals(BufferedStatus)) return _paymentStatusValue;
                 else return key + " not present";
             }
 
@@ -319,7 +319,7 @@ namespace TaldaRen
                 {
                     // added support for receiving TrxRef
                     string trxRef = payTrxResponse.TicketID;
-                    return new TransactionDetailsBase("SUCCEEDED", trxRef);
+                    return new TransactionDetailsBase(TransactionDetails.SucceededStatus, trxRef);
                 }
                 string[] statusDescription = GenerateStatusDescription((CashlessLanguage.errorCode)payTrxResponse.Code);
                 throw new HostTxnException(statusDescription[0], statusDescription[1], payTrxResponse.Code, new Exception(payTrxResponse.Message));
@@ -387,7 +387,7 @@ namespace TaldaRen
                 {
                     if (balance.Balance.HasValue)
                     {
-                        return new TransactionDetailsBase("SUCCEEDED", balance.Balance.Value);
+                        return new TransactionDetailsBase(TransactionDetails.SucceededStatus, balance.Balance.Value);
                     }
                     throw new HostTxnException(
                         _cashlang.getZalmetixLangEntry(CashlessLanguage.internalErrorCode.ZALMETIX_NO_BALANCE), "",
@@ -447,7 +447,7 @@ namespace TaldaRen
                 {
                     // added support for receiving TrxRef
                     string trxRef = payTrxResponse.TicketID;
-                    return new TransactionDetailsBase("SUCCEEDED", trxRef);
+                    return new TransactionDetailsBase(TransactionDetails.SucceededStatus, trxRef);
                 }
                 string[] statusDescription = GenerateStatusDescription((CashlessLanguage.errorCode)payTrxResponse.Code);
                 throw new HostTxnException(statusDescription[0], statusDescription[1], payTrxResponse.Code, new Exception(payTrxResponse.Message));
@@ -496,7 +496,7 @@ namespace TaldaRen
 
                 if (payTrxResponse.Code == 1)
                 {
-                    return new TransactionDetailsBase("SUCCEEDED");
+                    return new TransactionDetailsBase(TransactionDetails.SucceededStatus);
                 }
                 string[] statusDescription = GenerateStatusDescription((CashlessLanguage.errorCode)payTrxResponse.Code);
                 throw new HostTxnException(statusDescription[0], statusDescription[1], payTrxResponse.Code, new Exception(payTrxResponse.Message));

@@ -66,22 +66,22 @@ namespace ElvoDex
             public byte[] extraInfo;
         }
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern IntPtr RTPopenSerial([In, MarshalAs(UnmanagedType.LPStr)] string portname, int baudrate);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern IntPtr RTPlistUSB();
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern IntPtr RTPopenUSB([In, MarshalAs(UnmanagedType.LPStr)] string canonical);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern IntPtr RTPopenTCPIP([In, MarshalAs(UnmanagedType.LPStr)] string hostname, ushort port);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPclose(IntPtr handle);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPecho(IntPtr handle, IntPtr input, int inputLen, IntPtr output, ref int outputLen);
 
         //=============================================================================================
@@ -101,43 +101,43 @@ namespace ElvoDex
             DEP = 9
         }
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPscanCard(IntPtr handle, RTPCardType cardType, byte antenna, int timeout);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPwaitForCardResponse(IntPtr handle, ref int type, int timeout);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPcancelCardScan(IntPtr handle);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPexchangePICCAPDU(IntPtr handle, IntPtr sendBuffer, int sendLen, IntPtr recvBuffer, ref int recvLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPexchangeSAMAPDU(IntPtr handle, int cardHandle, IntPtr sendBuffer, int sendLen, IntPtr recvBuffer, ref int recvLen);
 
         //=============================================================================================
         //RTP-PAYMENT PROXY
         //=============================================================================================
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPgetToken(IntPtr handle, int aid, int timeout);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPwaitForTokenResponse(IntPtr handle, ref RTPTokenInfo tokenInfo, int timeout);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPdoPayment(IntPtr handle, int aid, IntPtr userRef, UInt32 cents, int timeout);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPwaitForPaymentResponse(IntPtr handle, int timeout);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPresetPayment(IntPtr handle, int aid);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPsetMessage(IntPtr handle, int lcd, IntPtr msg);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPclrDisplay(IntPtr handle, int lcd);
 
         public struct RTPBuzzerPattern
@@ -152,7 +152,7 @@ namespace ElvoDex
             }
         }
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPsetBuzzer(IntPtr handle, RTPBuzzerPattern[] buzPattern, int patternLen);
 
         public struct RTPLedPattern
@@ -167,37 +167,37 @@ namespace ElvoDex
             }
         }
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPsetLed(IntPtr handle, RTPLedPattern[] ledPattern, int patternLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPgetSettings(IntPtr handle, int aid, IntPtr xmlsettingsXML, int maxLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPsetSettings(IntPtr handle, IntPtr settingsXML);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPgetVersion(IntPtr handle, IntPtr versionXML, int maxLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPgetCardInfoTypeA(IntPtr handle, IntPtr typeAInfo, int maxLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPgetCardInfoTypeB(IntPtr handle, IntPtr typeBInfo, int maxLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPpowerOnSAM(IntPtr handle, int samSlotID, int samVoltage, IntPtr histCharBuffer, ref int histCharLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPpowerOffSAM(IntPtr handle, int samSlotID);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPgetRTOSData(IntPtr handle, IntPtr rtosData, ref int maxLen);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern RTPStatusC.RTPStatus RTPrestart(IntPtr handle, bool noConfirm, bool tmsAfterRestart);
 
-        [DllImport("ZalmetixRTP.dll")]
+        [DllImport(dll)]
         public static extern void RTPsetDebugLevel(int level);
     }
 

@@ -76,7 +76,7 @@ namespace ElvoDex.Classes
                 _trxRef++;
 
                 Thread.Sleep(500);
-                return new TransactionDetailsZalmetix("SUCCEEDED", _trxRef.ToString(), _balance);
+                return new TransactionDetailsZalmetix(TransactionDetails.SucceededStatus, _trxRef.ToString(), _balance);
             }
             else
                 throw new HostTxnException("Not enough money", "", _balance);
@@ -119,7 +119,7 @@ namespace ElvoDex.Classes
                 _trxRef++;
 
                 Thread.Sleep(500);
-                return new TransactionDetailsZalmetix("SUCCEEDED", _trxRef.ToString(), _balance);
+                return new TransactionDetailsZalmetix(TransactionDetails.SucceededStatus, _trxRef.ToString(), _balance);
             }
             else
                 throw new HostTxnException("Not enough money", "", _balance);
@@ -135,7 +135,7 @@ namespace ElvoDex.Classes
         {
             Thread.Sleep(500);
 
-            return new TransactionDetailsZalmetix("SUCCEEDED", _balance);
+            return new TransactionDetailsZalmetix(TransactionDetails.SucceededStatus, _balance);
         }
 
         /**
@@ -152,7 +152,7 @@ namespace ElvoDex.Classes
 
             _balance += cents;
 
-            return new TransactionDetailsZalmetix("SUCCEEDED", _balance);
+            return new TransactionDetailsZalmetix(TransactionDetails.SucceededStatus, _balance);
         }
 
         public string generateStatsReport()

@@ -396,7 +396,7 @@ namespace ElvoDex.Classes
 
 			int recvBufferLength = 500;
 
-			IntPtr recvBufferBytes = Marshal.AllocHGlobal(500);
+			IntPtr recvBufferBytes = Marshal.AllocHGlobal(recvBufferLength);
 			IntPtr sendBufferBytes = Marshal.AllocHGlobal(sendBuffer.Length);
 			try
 			{

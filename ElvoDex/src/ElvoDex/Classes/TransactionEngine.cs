@@ -43,10 +43,10 @@ namespace ElvoDex.Classes
 
             // insert new payment into database
             _peDb.InsertSingle(DbTableName,
-                new List<string>{"txn_time", "guid", "status", "aid", "amount", "payment_entry"},
+                new List<string>{PaymentTableLayout.LastChangeName, PaymentTableLayout.GuidName, PaymentTableLayout.StatusName, PaymentTableLayout.AidName, PaymentTableLayout.AmountName, PaymentTableLayout.PaymentEntryName},
                 new List<DbType> {DbType.DateTime2, DbType.String, DbType.Int32, DbType.Int32, DbType.Int32, DbType.Binary},
                 new List<object> {DateTime.Now.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss.fffffff'Z'"),
-                    entry.GUID.ToString(), 0, entry.AID, entry.Amount, entry.Serialize()});
+                    entry.GUID.ToString(), (int)PaymentStatus.NotFinished, entry.AID, entry.Amount, entry.Serialize()});
 
             // notify PE that it has to do a transaction
             _intfToWorker.Produce(new SignalClass(SignalClass.SignalEnum.DatabaseChanged, entry.GUID));
@@ -94,7 +94,7 @@ namespace ElvoDex.Classes
 
             _peDb.QueryNoResult(   // Create table
                 string.Format("CREATE TABLE IF NOT EXISTS {0} ({1} INTEGER PRIMARY KEY AUTOINCREMENT, {2} timestamp, {3} TEXT, {4} INTEGER, {5} INTEGER, {6} INTEGER, {7} BLOB)",
-                    DbTableName, "uid", "txn_time", "guid", "status", "aid", "amount", "payment_entry"));
+                    DbTableName, PaymentTableLayout.UIDName, PaymentTableLayout.LastChangeName, PaymentTableLayout.GuidName, PaymentTableLayout.StatusName, PaymentTableLayout.AidName, PaymentTableLayout.AmountName, PaymentTableLayout.PaymentEntryName));
 
             _workerThread = new Thread(PaymentCriticalWorker) { IsBackground = true };
             _workerThread.Start();
@@ -116,7 +116,7 @@ namespace ElvoDex.Classes
 
             List<object[]> data = peDb.Query(
                     String.Format("SELECT {0} FROM {1} WHERE {2} ORDER BY {3} DESC",
-                    "*", DbTableName, "status=0", "txn_time"));
+                    "*", DbTableName, PaymentTableLayout.StatusName + "=" + (int)PaymentStatus.NotFinished, PaymentTableLayout.LastChangeName));
 
             workerTrace.TraceInfo("Payments with status pending: " + data.Count);
 
@@ -144,7 +144,7 @@ namespace ElvoDex.Classes
                         peDb.UpdateSingle(DbTableName,
                             new List<string>
                             {
-                                "txn_time", "status", "payment_entry"
+                                PaymentTableLayout.LastChangeName, PaymentTableLayout.StatusName, PaymentTableLayout.PaymentEntryName
                             }, new List<DbType>
                             {
                                 DbType.String, DbType.Int32, DbType.Binary
@@ -153,7 +153,7 @@ namespace ElvoDex.Classes
                                 DateTime.Now.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss.fffffff'Z'"),
                                 payment.Status,
                                 payment.Serialize()
-                            }, "uid=" + p.UID);
+                            }, PaymentTableLayout.UIDName + "=" + p.UID);
 
                         _workerToIntf.Produce(payment);
                     }
@@ -204,7 +204,7 @@ namespace ElvoDex.Classes
 
                             List<object[]> data = peDb.Query(
                                 String.Format("SELECT {0} FROM {1} WHERE {2}",                                 
-                                "*", DbTableName, "guid='" + signal.GUID + "'"));
+                                "*", DbTableName, PaymentTableLayout.GuidName + "='" + signal.GUID + "'"));
 
                             if (data != null && data.Count > 0)
                             {
@@ -213,7 +213,7 @@ namespace ElvoDex.Classes
                                 peDb.UpdateSingle(DbTableName,
                                     new List<string>
                                     {
-                                        "txn_time", "status", "payment_entry"
+                                        PaymentTableLayout.LastChangeName, PaymentTableLayout.StatusName, PaymentTableLayout.PaymentEntryName
                                     }, new List<DbType>
                                     {
                                         DbType.String, DbType.Int32, DbType.Binary
@@ -222,7 +222,7 @@ namespace ElvoDex.Classes
                                         DateTime.Now.ToUniversalTime().ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss.fffffff'Z'"),
                                         payment.Status,
                                         payment.Serialize()
-                                    }, "guid='" + payment.GUID + "'");
+                                    }, PaymentTableLayout.GuidName + "='" + payment.GUID + "'");
 
                                 _workerToIntf.Produce(payment);
                             }
@@ -271,13 +271,13 @@ namespace ElvoDex.Classes
                 {
                     entry.TxnDetailsBase = _hostProvider.performPaymentTxn(entry.SerializedAppData);
                     // Pending of Succeeded?
-                    string paymentStatus = entry.TxnDetailsBase.GetTransactionAttribute("PAYMENT_STATUS");
-                    if (string.Equals(paymentStatus, "SUCCEEDED")) // Transaction is OK, mark as succeeded
+                    string paymentStatus = entry.TxnDetailsBase.GetTransactionAttribute(TransactionDetails.StatusKey);
+                    if (string.Equals(paymentStatus, TransactionDetails.SucceededStatus)) // Transaction is OK, mark as succeeded
                     {
                         entry.Status = PaymentStatus.Succeeded;
                         trace.TraceInfo("Mark transaction succeeded");
                     }
-                    else if (string.Equals(paymentStatus, "BUFFERED")) // Transaction NotFinished
+                    else if (string.Equals(paymentStatus, TransactionDetails.BufferedStatus)) // Transaction NotFinished
                     {
                         entry.Status = PaymentStatus.NotFinished;
                         trace.TraceInfo("not finished yet");
@@ -394,52 +394,52 @@ namespace ElvoDex.Classes
             List<object[]> data;
 
             // Sum is reserved
-            data = _peDb.Query(String.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", "amount", DbTableName, string.Format("{0}=0", "status")));
+            data = _peDb.Query(String.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", PaymentTableLayout.AmountName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.NotFinished)));
 
             stat.AmountPending = 0;
             try { stat.AmountPending = (long) data[0][0]; }
             catch { }
 
-            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", "uid", DbTableName, string.Format("{0}=0", "status")));
+            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", PaymentTableLayout.UIDName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.NotFinished)));
             
             stat.PaymentsPending = 0;
             try { stat.PaymentsPending = (long)data[0][0]; }
             catch { }
 
 
-            data = _peDb.Query(String.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", "amount", DbTableName, string.Format("{0}=1", "status")));
+            data = _peDb.Query(String.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", PaymentTableLayout.AmountName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.Failed)));
 
             stat.AmountFailed = 0;
             try { stat.AmountFailed = (long) data[0][0]; }
             catch { }
 
-            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", "uid", DbTableName, string.Format("{0}=1", "status")));
+            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", PaymentTableLayout.UIDName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.Failed)));
 
             stat.PaymentsFailed = 0;
             try { stat.PaymentsFailed = (long)data[0][0]; }
             catch { }
 
 
-            data = _peDb.Query(string.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", "amount", DbTableName, string.Format("{0}=2", "status")));
+            data = _peDb.Query(string.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", PaymentTableLayout.AmountName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.Succeeded)));
 
             stat.AmountSucceeded = 0;
             try { stat.AmountSucceeded = (long) data[0][0]; }
             catch { }
 
-            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", "uid", DbTableName, string.Format("{0}=2", "status")));
+            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", PaymentTableLayout.UIDName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.Succeeded)));
             
             stat.PaymentsSucceeded = 0;
             try { stat.PaymentsSucceeded = (long)data[0][0]; }
             catch { }
 
             
-            data = _peDb.Query(string.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", "amount", DbTableName, string.Format("{0}=3", "status")));
+            data = _peDb.Query(string.Format("SELECT sum({0}) AS Sum FROM {1} WHERE {2}", PaymentTableLayout.AmountName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.MoneyLost)));
 
             stat.AmountLost = 0;
             try { stat.AmountLost = (long) data[0][0]; }
             catch { }
 
-            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", "uid", DbTableName, string.Format("{0}=3", "status")));
+            data = _peDb.Query(string.Format("SELECT COUNT({0}) FROM {1} WHERE {2}", PaymentTableLayout.UIDName, DbTableName, string.Format("{0}={1}", PaymentTableLayout.StatusName, (int)PaymentStatus.MoneyLost)));
 
             stat.PaymentsLost = 0;
             try { stat.PaymentsLost = (long)data[0][0]; }

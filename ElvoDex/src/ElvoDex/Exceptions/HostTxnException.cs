@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ElvoDex.Interfaces;
 
 namespace ElvoDex.Exceptions
 {
@@ -8,7 +9,7 @@ namespace ElvoDex.Exceptions
         // easy constructor: no inner exception
         public HostTxnException() : base()
         {
-            HResult = -2147483647;
+            HResult = (int)ZalmetixCOMHRESULT.HOST_TXN_EXCEPTION;
         }
 
         /// <summary>
@@ -22,7 +23,7 @@ namespace ElvoDex.Exceptions
         {
             ErrCode = errorCode;
             DisplayMessage = displayMessage;
-            HResult = -2147483647;
+            HResult = (int)ZalmetixCOMHRESULT.HOST_TXN_EXCEPTION;
         }
 
         /// <summary>
@@ -37,7 +38,7 @@ namespace ElvoDex.Exceptions
         {
             ErrCode = errorCode;
             DisplayMessage = displayMessage;
-            HResult = -2147483647;
+            HResult = (int)ZalmetixCOMHRESULT.HOST_TXN_EXCEPTION;
         }
 
         // inherited from Exception
@@ -46,7 +47,7 @@ namespace ElvoDex.Exceptions
         {
             ErrCode = errorCode;
             DisplayMessage = displayMessage;
-            HResult = -2147483647;
+            HResult = (int)ZalmetixCOMHRESULT.HOST_TXN_EXCEPTION;
         }
 
         #region Custom Members

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ElvoDex.Interfaces;
 
 namespace ElvoDex.Exceptions
 {
@@ -10,25 +11,25 @@ namespace ElvoDex.Exceptions
         public PECanceledException()
             : base()
         {
-            HResult = -2147483646;
+            HResult = (int)ZalmetixCOMHRESULT.PE_CANCELLED_EXCEPTION;
         }
 
         public PECanceledException(String message)
             : base(message)
         {
-            HResult = -2147483646;
+            HResult = (int)ZalmetixCOMHRESULT.PE_CANCELLED_EXCEPTION;
         }
 
         public PECanceledException(String message, Exception innerException)
             : base(message, innerException)
         {
-            HResult = -2147483646;
+            HResult = (int)ZalmetixCOMHRESULT.PE_CANCELLED_EXCEPTION;
         }
 
         public PECanceledException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            HResult = -2147483646;
+            HResult = (int)ZalmetixCOMHRESULT.PE_CANCELLED_EXCEPTION;
         }
         #endregion
 

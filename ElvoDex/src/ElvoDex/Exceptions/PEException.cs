@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ElvoDex.Interfaces;
 
 namespace ElvoDex.Exceptions
 {
@@ -10,25 +11,25 @@ namespace ElvoDex.Exceptions
         public PEException()
             : base()
         {
-            HResult = -2147483645;
+            HResult = (int)ZalmetixCOMHRESULT.PE_EXCEPTION;
         }
 
         public PEException(String message)
             : base(message)
         {
-            HResult = -2147483645;
+            HResult = (int)ZalmetixCOMHRESULT.PE_EXCEPTION;
         }
 
         public PEException(String message, Exception innerException)
             : base(message, innerException)
         {
-            HResult = -2147483645;
+            HResult = (int)ZalmetixCOMHRESULT.PE_EXCEPTION;
         }
 
         public PEException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            HResult = -2147483645;
+            HResult = (int)ZalmetixCOMHRESULT.PE_EXCEPTION;
         }
         #endregion
 

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ElvoDex.Interfaces;
 using ElvoDex.Classes;
 
 namespace ElvoDex.Exceptions
@@ -15,28 +16,28 @@ namespace ElvoDex.Exceptions
             : base()
         {
             this.status = status;
-            HResult = -2147483642;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_EXCEPTION;
         }
 
         public RTPException(RTPStatusC status, String message)
             : base(message)
         {
             this.status = status;
-            HResult = -2147483642;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_EXCEPTION;
         }
 
         public RTPException(RTPStatusC status, String message, Exception innerException)
             : base(message, innerException)
         {
             this.status = status;
-            HResult = -2147483642;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_EXCEPTION;
         }
 
         public RTPException(RTPStatusC status, SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
             this.status = status;
-            HResult = -2147483642;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_EXCEPTION;
         }
         #endregion
 

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ElvoDex.Interfaces;
 using ElvoDex.Classes;
 
 namespace ElvoDex.Exceptions
@@ -17,7 +18,7 @@ namespace ElvoDex.Exceptions
 		public RTPConnectionException(RTPStatusC status)
 			: base(status)
 		{
-			HResult = -2147483644;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_CONNECTION_EXCEPTION;
 		}
 
 
@@ -29,7 +30,7 @@ namespace ElvoDex.Exceptions
 		public RTPConnectionException(RTPStatusC status, string message)
 			: base(status, message)
 		{
-			HResult = -2147483644;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_CONNECTION_EXCEPTION;
 		}
 
 		/// <summary>
@@ -41,7 +42,7 @@ namespace ElvoDex.Exceptions
 		public RTPConnectionException(RTPStatusC status, string message, Exception innerException)
 			: base(status, message, innerException)
 		{
-			HResult = -2147483644;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_CONNECTION_EXCEPTION;
 		}
 
 		/// <summary>
@@ -53,7 +54,7 @@ namespace ElvoDex.Exceptions
 		protected RTPConnectionException(RTPStatusC status, SerializationInfo info, StreamingContext context)
 			: base(status, info, context)
 		{
-			HResult = -2147483644;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_CONNECTION_EXCEPTION;
 		}
 
 
@@ -72,7 +73,7 @@ namespace ElvoDex.Exceptions
 		public RTPDeviceException(RTPStatusC status)
 			: base(status)
 		{
-			HResult = -2147483643;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_DEVICE_EXCEPTION;
 		}
 
 
@@ -84,7 +85,7 @@ namespace ElvoDex.Exceptions
 		public RTPDeviceException(RTPStatusC status, string message)
 			: base(status, message)
 		{
-			HResult = -2147483643;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_DEVICE_EXCEPTION;
 		}
 
 		/// <summary>
@@ -96,7 +97,7 @@ namespace ElvoDex.Exceptions
 		public RTPDeviceException(RTPStatusC status, string message, Exception innerException)
 			: base(status, message, innerException)
 		{
-			HResult = -2147483643;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_DEVICE_EXCEPTION;
 		}
 
 		/// <summary>
@@ -108,7 +109,7 @@ namespace ElvoDex.Exceptions
 		protected RTPDeviceException(RTPStatusC status, SerializationInfo info, StreamingContext context)
 			: base(status, info, context)
 		{
-			HResult = -2147483643;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_DEVICE_EXCEPTION;
 		}
 	}
 
@@ -125,7 +126,7 @@ namespace ElvoDex.Exceptions
 		public RTPLibException(RTPStatusC status)
 			: base(status)
 		{
-			HResult = -2147483641;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_LIB_EXCEPTION;
 		}
 
 
@@ -137,7 +138,7 @@ namespace ElvoDex.Exceptions
 		public RTPLibException(RTPStatusC status, string message)
 			: base(status, message)
 		{
-			HResult = -2147483641;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_LIB_EXCEPTION;
 		}
 
 		/// <summary>
@@ -149,7 +150,7 @@ namespace ElvoDex.Exceptions
 		public RTPLibException(RTPStatusC status, string message, Exception innerException)
 			: base(status, message, innerException)
 		{
-			HResult = -2147483641;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_LIB_EXCEPTION;
 		}
 
 		/// <summary>
@@ -161,7 +162,7 @@ namespace ElvoDex.Exceptions
 		protected RTPLibException(RTPStatusC status, SerializationInfo info, StreamingContext context)
 			: base(status, info, context)
 		{
-			HResult = -2147483641;
+			HResult = (int)ZalmetixCOMHRESULT.RTP_LIB_EXCEPTION;
 		}
 	}
 }

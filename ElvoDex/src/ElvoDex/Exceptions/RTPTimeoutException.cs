@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ElvoDex.Interfaces;
 using ElvoDex.Classes;
 
 namespace ElvoDex.Exceptions
@@ -8,23 +9,23 @@ namespace ElvoDex.Exceptions
     {
         public RTPTimeoutException(RTPStatusC status) : base(status)
         {
-            HResult = -2147483640;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_TIMEOUT_EXCEPTION;
         }
 
         public RTPTimeoutException(RTPStatusC status, string message) : base(status, message)
         {
-            HResult = -2147483640;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_TIMEOUT_EXCEPTION;
         }
 
         public RTPTimeoutException(RTPStatusC status, string message, Exception innerException) : base(status, message, innerException)
         {
-            HResult = -2147483640;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_TIMEOUT_EXCEPTION;
         }
 
         protected RTPTimeoutException(RTPStatusC status, SerializationInfo info, StreamingContext context)
             : base(status, info, context)
         {
-            HResult = -2147483640;
+            HResult = (int)ZalmetixCOMHRESULT.RTP_TIMEOUT_EXCEPTION;
         }
     }
 }
