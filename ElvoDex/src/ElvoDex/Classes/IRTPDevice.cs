@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace ElvoDex.Classes
 {
@@ -118,21 +119,21 @@ namespace ElvoDex.Classes
         public byte ucSENS_RES_LSB;
         public byte ucSEL_RES;
         public byte ucNFCIDLength;
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 12/*PICC_TYPEA_NFCUID_MAX*/, ArraySubType = System.Runtime.InteropServices.UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 12/*PICC_TYPEA_NFCUID_MAX*/, ArraySubType = UnmanagedType.I1)]
         public byte[] acNFCID1;
         public byte ucATSLength;
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 255, ArraySubType = System.Runtime.InteropServices.UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 255, ArraySubType = UnmanagedType.I1)]
         public byte[] acATS;
     };
 
     public struct RTPInfoTypeB
     {
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 12/*PICC_TYPEB_NFCUID_MAX*/, ArraySubType = System.Runtime.InteropServices.UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 12/*PICC_TYPEB_NFCUID_MAX*/, ArraySubType = UnmanagedType.I1)]
         public byte[] acATQB;
 
         public byte ucATTRIBLength;
 
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 256, ArraySubType = System.Runtime.InteropServices.UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256, ArraySubType = UnmanagedType.I1)]
         public byte[] acATTRIB;
     };
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace ElvoDex.Classes
 {
 	public class InfoTypeA
@@ -18,9 +20,9 @@ namespace ElvoDex.Classes
 			SENS_RES_LSB = A.ucSENS_RES_LSB;
 			SEL_RES = A.ucSEL_RES;
 			ATS = new byte[A.ucATSLength];
-			global::System.Buffer.BlockCopy(A.acATS, 0, ATS, 0, A.ucATSLength);
+			Buffer.BlockCopy(A.acATS, 0, ATS, 0, A.ucATSLength);
 			NFCID1 = new byte[A.ucNFCIDLength];
-			global::System.Buffer.BlockCopy(A.acNFCID1, 0, NFCID1, 0, A.ucNFCIDLength);
+			Buffer.BlockCopy(A.acNFCID1, 0, NFCID1, 0, A.ucNFCIDLength);
 		}
 	}
 }

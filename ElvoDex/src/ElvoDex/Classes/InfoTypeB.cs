@@ -1,3 +1,5 @@
+using System;
+
 namespace ElvoDex.Classes
 {
 	public class InfoTypeB
@@ -9,9 +11,9 @@ namespace ElvoDex.Classes
 		public InfoTypeB(RTPInfoTypeB B)
 		{
 			ATQB = new byte[B.acATQB.Length];
-			global::System.Buffer.BlockCopy(B.acATQB, 0, ATQB, 0, B.acATQB.Length);
+			Buffer.BlockCopy(B.acATQB, 0, ATQB, 0, B.acATQB.Length);
 			ATTRIB = new byte[B.ucATTRIBLength];
-			global::System.Buffer.BlockCopy(B.acATTRIB, 0, ATTRIB, 0, B.ucATTRIBLength);
+			Buffer.BlockCopy(B.acATTRIB, 0, ATTRIB, 0, B.ucATTRIBLength);
 		}
 	}
 }

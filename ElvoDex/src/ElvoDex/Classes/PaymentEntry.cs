@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using ElvoDex;
 
 namespace Zalmetix.Payment.Classes
 {
@@ -152,7 +153,7 @@ namespace Zalmetix.Payment.Classes
         }
 
         [XmlIgnore]
-        public global::ElvoDex.TransactionDetails TxnDetailsBase;
+        public TransactionDetails TxnDetailsBase;
 
         /// <summary>
         ///     Use trx.Serialize() to generate this data

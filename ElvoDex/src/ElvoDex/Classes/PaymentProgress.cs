@@ -17,79 +17,23 @@ namespace ElvoDex.Classes
 
 		public PaymentTask Task;
 
-		private PaymentProgressHandler statusUpdateInternal;
+		public event PaymentProgressHandler ProgressChanged;
 
-		private PaymentDoneHandler resultUpdateInternal;
-
-		public event PaymentProgressHandler ProgressChanged
-		{
-			add
-			{
-				PaymentProgressHandler paymentProgressHandler = statusUpdateInternal;
-				PaymentProgressHandler paymentProgressHandler2;
-				do
-				{
-					paymentProgressHandler2 = paymentProgressHandler;
-					PaymentProgressHandler value2 = (PaymentProgressHandler)global::System.Delegate.Combine(paymentProgressHandler2, value);
-					paymentProgressHandler = global::System.Threading.Interlocked.CompareExchange(ref statusUpdateInternal, value2, paymentProgressHandler2);
-				}
-				while (paymentProgressHandler != paymentProgressHandler2);
-			}
-			remove
-			{
-				PaymentProgressHandler paymentProgressHandler = statusUpdateInternal;
-				PaymentProgressHandler paymentProgressHandler2;
-				do
-				{
-					paymentProgressHandler2 = paymentProgressHandler;
-					PaymentProgressHandler value2 = (PaymentProgressHandler)global::System.Delegate.Remove(paymentProgressHandler2, value);
-					paymentProgressHandler = global::System.Threading.Interlocked.CompareExchange(ref statusUpdateInternal, value2, paymentProgressHandler2);
-				}
-				while (paymentProgressHandler != paymentProgressHandler2);
-			}
-		}
-
-		public event PaymentDoneHandler ProgressDone
-		{
-			add
-			{
-				PaymentDoneHandler paymentDoneHandler = resultUpdateInternal;
-				PaymentDoneHandler paymentDoneHandler2;
-				do
-				{
-					paymentDoneHandler2 = paymentDoneHandler;
-					PaymentDoneHandler value2 = (PaymentDoneHandler)global::System.Delegate.Combine(paymentDoneHandler2, value);
-					paymentDoneHandler = global::System.Threading.Interlocked.CompareExchange(ref resultUpdateInternal, value2, paymentDoneHandler2);
-				}
-				while (paymentDoneHandler != paymentDoneHandler2);
-			}
-			remove
-			{
-				PaymentDoneHandler paymentDoneHandler = resultUpdateInternal;
-				PaymentDoneHandler paymentDoneHandler2;
-				do
-				{
-					paymentDoneHandler2 = paymentDoneHandler;
-					PaymentDoneHandler value2 = (PaymentDoneHandler)global::System.Delegate.Remove(paymentDoneHandler2, value);
-					paymentDoneHandler = global::System.Threading.Interlocked.CompareExchange(ref resultUpdateInternal, value2, paymentDoneHandler2);
-				}
-				while (paymentDoneHandler != paymentDoneHandler2);
-			}
-		}
+		public event PaymentDoneHandler ProgressDone;
 
 		public void Update(PaymentEventArgs e)
 		{
-			if (statusUpdateInternal != null)
+			if (ProgressChanged != null)
 			{
-				statusUpdateInternal(this, e);
+				ProgressChanged(this, e);
 			}
 		}
 
 		public void Done(PaymentDoneEventArgs e)
 		{
-			if (resultUpdateInternal != null)
+			if (ProgressDone != null)
 			{
-				resultUpdateInternal(this, e);
+				ProgressDone(this, e);
 			}
 		}
 	}

@@ -7,7 +7,7 @@ using ElvoDex.Exceptions;
 
 namespace ElvoDex.Classes
 {
-    public unsafe class ZalmetixMarshalHelper
+    public class ZalmetixMarshalHelper
     {
         private readonly ZalmetixTrace tracer = new ZalmetixTrace("ZalmetixMarshalHelper", "Zalmetix Marshalling Helper", TraceLevel.Info);
         protected const int maxLen = 50000;
@@ -77,21 +77,20 @@ namespace ElvoDex.Classes
 
             tracer.TraceVerbose(s);
             // allocate a byte array from the string
-            var len = Encoding.UTF8.GetBytes(s);
-            var nb = new byte[len.Length + 1];
-            len.CopyTo(nb, 0);
-            nb[len.Length] = 0;
+            var bytes = Encoding.UTF8.GetBytes(s);
+            var nb = new byte[bytes.Length + 1];
+            bytes.CopyTo(nb, 0);
+            nb[bytes.Length] = 0;
 
             // alloc some memory
-            byte* str = (byte*) Marshal.AllocHGlobal(nb.Length + 4);
-            var mystr = str;
+            IntPtr str = Marshal.AllocHGlobal(nb.Length + 4);
 
             // copy the string to the allocated memory including the terminating 0
-            Marshal.Copy(nb, 0, (IntPtr) mystr, nb.Length);
+            Marshal.Copy(nb, 0, str, nb.Length);
             arrayLen = nb.Length;
             tracer.TraceVerbose("array len: " + arrayLen);
             // the unmanaged code might be async so we copy to unmanaged memory
-            return new IntPtr(mystr);
+            return str;
         }
 
         /**

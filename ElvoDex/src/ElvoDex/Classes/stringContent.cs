@@ -160,7 +160,7 @@ namespace ElvoDex.Classes
                 case Language.ENGLISH:
                     return _englishPE.TryGetValue(stringNo, out var stringEN) ? stringEN : new[] { "Unknown error" };
                 case Language.DUTCH:
-                    return _dutchPE.TryGetValue(stringNo, out var stringDE) ? stringDE : new[] { "Onbekende fout" };
+                    return _dutchPE.TryGetValue(stringNo, out var stringNL) ? stringNL : new[] { "Onbekende fout" };
                 case Language.CUSTOM:
                     if (_customPE == null)
                     {
