@@ -103,31 +103,31 @@ namespace ElvoDex.Classes
 		#region Obsolete constants
 
 		[Obsolete("Use RTPDevice.Display")]
-		public const int RTP_LCD_CUSTOMER = 0;
+		public const int RTP_LCD_CUSTOMER = (int)Display.RTP_LCD_CUSTOMER;
 
 		[Obsolete("Use RTPDevice.Display")]
-		public const int RTP_LCD_RETAILER = 1;
+		public const int RTP_LCD_RETAILER = (int)Display.RTP_LCD_RETAILER;
 
 		[Obsolete("Use RTPDevice.Antenna")]
-		public const int RTP_ANTENNA_CUSTOMER = 1;
+		public const int RTP_ANTENNA_CUSTOMER = (int)Antenna.RTP_ANTENNA_CUSTOMER;
 
 		[Obsolete("Use RTPDevice.Antenna")]
-		public const int RTP_ANTENNA_RETAILER = 2;
+		public const int RTP_ANTENNA_RETAILER = (int)Antenna.RTP_ANTENNA_RETAILER;
 
 		[Obsolete("Use RTPDevice.AID")]
-		public const int RTP_AID_TERMINAL = 0;
+		public const int RTP_AID_TERMINAL = (int)AID.TERMINAL;
 
 		[Obsolete("Use RTPDevice.AID")]
-		public const int RTP_AID_PING2 = 1537;
+		public const int RTP_AID_PING2 = (int)AID.PING_PING;
 
 		[Obsolete("Use RTPDevice.AID")]
-		public const int RTP_AID_MTIX = 1793;
+		public const int RTP_AID_MTIX = (int)AID.MIJN_ID;
 
 		[Obsolete("Use RTPDevice.AID")]
-		public const int RTP_AID_ZALMETIX = 2049;
+		public const int RTP_AID_ZALMETIX = (int)AID.ZALMETIX;
 
 		[Obsolete("Use RTPDevice.AID")]
-		public const int RTP_AID_CASHLESS = 2305;
+		public const int RTP_AID_CASHLESS = (int)AID.CASHLESS_BETALEN;
 
 		#endregion Obsolete constants
 
