@@ -68,7 +68,10 @@ namespace ElvoDex.Tests
             int before = Balance();
             Assert.Contains("customer display: Saldo: " + string.Format("{0:C}", before / 100m), Terminal.Since(_mark));
 
+            var started = new List<string>();
+            _engine.Progress.ProgressChanged += (p, e) => { if (e.PaymentStatus == PaymentEventArgs.Status.Init) started.Add(p.Task + " " + p.Amount); };
             TransactionDetails raised = _engine.raiseBalance(700);
+            Assert.Equal(new[] { "Raise 700" }, started);
             Assert.Equal("SUCCEEDED", raised.GetTransactionAttribute(TransactionDetails.StatusKey));
             Assert.Equal(before + 700, Balance());
             Assert.Contains("customer display: Opwaarderen|gelukt!", Terminal.Since(_mark));

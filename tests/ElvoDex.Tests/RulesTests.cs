@@ -36,6 +36,9 @@ namespace ElvoDex.Tests
             Assert.Equal("Jo", custom.getString(stringContent.msg.ok)[1]);
             Assert.Equal("Unknown error", custom.getString(stringContent.msg.canceled)[0]);
             Assert.False(custom.overrideString(stringContent.Language.CUSTOM, stringContent.msg.canceled, new[] { "x" }));
+            custom.setLanguage(stringContent.Language.ENGLISH);
+            Assert.Equal("Payment failed", custom.getString(stringContent.msg.paymentError)[0]);
+            Assert.False(english.overrideString(stringContent.Language.CUSTOM, stringContent.msg.ok, new[] { "x" }));
             Assert.Throws<ArgumentNullException>(() => new stringContent((IDictionary<stringContent.msg, string[]>)null));
         }
 

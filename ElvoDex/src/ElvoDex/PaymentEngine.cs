@@ -498,9 +498,9 @@ namespace ElvoDex
                 catch
                 {
                 }
-                Progress.Update(new PaymentEventArgs(PaymentEventArgs.Status.Init));
                 Progress.Task = PaymentProgress.PaymentTask.Raise;
                 Progress.Amount = cents;
+                Progress.Update(new PaymentEventArgs(PaymentEventArgs.Status.Init));
                 decimal amount = (decimal)cents / 100;
                 String valString = String.Format("\n{0:C} ", amount);
                 String msgCardSearchCust = messages.getString(stringContent.msg.raiseBalanceCust)[1] + valString + "\n" + messages.getString(stringContent.msg.tagCust)[1];

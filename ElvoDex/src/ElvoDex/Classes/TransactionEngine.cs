@@ -38,8 +38,8 @@ namespace ElvoDex.Classes
         /// WaitForGUID will return 'null'</param>
         internal PaymentEntry DoPaymentWithTimeOut(PaymentEntry entry, TimeSpan timeout)
         {
-            _waitingGuid = entry.GUID;
-            _tracer.TraceInfo("waiting started for " + _waitingGuid);
+            WaitingGuid = entry.GUID;
+            _tracer.TraceInfo("waiting started for " + WaitingGuid);
 
             // insert new payment into database
             _peDb.InsertSingle(DbTableName,
@@ -52,8 +52,8 @@ namespace ElvoDex.Classes
             _intfToWorker.Produce(new SignalClass(SignalClass.SignalEnum.DatabaseChanged, entry.GUID));
 
             PaymentEntry result = WaitForGUID(entry.GUID, timeout);
-            _tracer.TraceInfo("waiting stopped for " + _waitingGuid);
-            _waitingGuid = Guid.Empty;
+            _tracer.TraceInfo("waiting stopped for " + WaitingGuid);
+            WaitingGuid = Guid.Empty;
             return result;
         }
 
@@ -128,7 +128,7 @@ namespace ElvoDex.Classes
                 {
                     PaymentTableLayout p = (PaymentTableLayout)data[i];
 
-                    if (p.GUID.Equals(_waitingGuid))
+                    if (p.GUID.Equals(WaitingGuid))
                     {
                         // has been recently caugth by critical worker thread
                         workerTrace.TraceInfo("you should not see this!");
@@ -196,9 +196,9 @@ namespace ElvoDex.Classes
 
                             UpdateStats();
 
-                            if (signal.GUID != _waitingGuid)
+                            if (signal.GUID != WaitingGuid)
                             {
-                                workerTrace.TraceInfo("signal.GUID (" + signal.GUID + ") != _waitingGuid (" + _waitingGuid + ")");
+                                workerTrace.TraceInfo("signal.GUID (" + signal.GUID + ") != _waitingGuid (" + WaitingGuid + ")");
                                 continue;
                             }
 
@@ -304,7 +304,7 @@ namespace ElvoDex.Classes
                     }
                     else
                     {
-                        if (_waitingGuid == entry.GUID)
+                        if (WaitingGuid == entry.GUID)
                         {
                             trace.TraceInfo("Mark transaction failed, customer is waiting for this payment");
                             entry.Status = PaymentStatus.Failed;
@@ -366,7 +366,7 @@ namespace ElvoDex.Classes
                 {
                     trace.TraceInfo(e.GetType().ToString());
                     trace.TraceInfo(e.Message);
-                    if (!IsBufferingEnabled || _waitingGuid.Equals(entry.GUID))
+                    if (!IsBufferingEnabled || WaitingGuid.Equals(entry.GUID))
                     {
                         trace.TraceInfo("Mark transaction failed");
                         entry.Status = PaymentStatus.Failed;
@@ -482,6 +482,16 @@ namespace ElvoDex.Classes
             TraceLevel.Info);
 
         private Guid _waitingGuid = Guid.Empty;
+        private readonly object _waitingGuidLock = new object();
+
+        /// <summary>
+        /// The payment the caller waits for. The worker and timer threads read it, so it is read and written under a lock.
+        /// </summary>
+        private Guid WaitingGuid
+        {
+            get { lock (_waitingGuidLock) return _waitingGuid; }
+            set { lock (_waitingGuidLock) _waitingGuid = value; }
+        }
         public BufferStatistics BufferStats = new BufferStatistics();
 
         private readonly ProducerConsumer<SignalClass> _intfToWorker = new ProducerConsumer<SignalClass>();
@@ -535,7 +545,7 @@ namespace ElvoDex.Classes
                 return;
             }
 
-            if (BufferStats.PaymentsPending > 0 && _waitingGuid == Guid.Empty)
+            if (BufferStats.PaymentsPending > 0 && WaitingGuid == Guid.Empty)
                 // only when there's no payments waiting and there are payments in the queue
             {
                 _tracer.TraceInfo("Start background payment thread to see if there's work to do");

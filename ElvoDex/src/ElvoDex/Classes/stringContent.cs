@@ -71,7 +71,7 @@ namespace ElvoDex.Classes
                 throw new ArgumentNullException("custom");
             }
             _customPE = new Dictionary<msg, string[]>(custom);
-            _language = Language.CUSTOM;
+            loadStrings(Language.CUSTOM);
         }
         public void setLanguage(Language language)
         {
@@ -188,7 +188,7 @@ namespace ElvoDex.Classes
             switch (lng)
             {
                 case Language.CUSTOM:
-                    if (_customPE.Remove(stringNo))
+                    if (_customPE != null && _customPE.Remove(stringNo))
                     { _customPE.Add(stringNo, newString); return true; }
                     else return false;
                 case Language.DUTCH:
