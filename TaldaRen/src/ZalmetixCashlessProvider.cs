@@ -348,9 +348,6 @@ namespace TaldaRen
 
         public TransactionDetails performGetBalanceTxn(TokenInfo token)
         {
-            PaymentServiceClient service = CreateWebServiceInstance(_cashlessUrl, 30000);
-            service.Open();
-
             string samUid = ByteArrayToString(token.extraInfo);
 
             DateTime now = DateTime.UtcNow;
@@ -375,6 +372,9 @@ namespace TaldaRen
             crSignature.UpdateSignatureString(_certificate);
 
             walletRequest.Signature = crSignature.GetSignature();
+
+            PaymentServiceClient service = CreateWebServiceInstance(_cashlessUrl, 30000);
+            service.Open();
 
             try
             {
@@ -431,10 +431,10 @@ namespace TaldaRen
 
         public TransactionDetails performPaymentTxn(TokenInfo token, int cents, string userRef)
         {
+            TransactionRequest payTrxRequest = DoTransactionRequest(userRef, cents, token, _orderLines);
+
             PaymentServiceClient service = CreateWebServiceInstance(_cashlessUrl, int.Parse(_networkTimeout));
             service.Open();
-
-            TransactionRequest payTrxRequest = DoTransactionRequest(userRef, cents, token, _orderLines);
 
             try
             {
@@ -482,10 +482,10 @@ namespace TaldaRen
 
         public TransactionDetails performRaiseBalanceTxn(TokenInfo token, int cents)
         {
+            TransactionRequest raiseBalanceReq = DoTransactionRequest("", cents, token, _orderLines);
+
             PaymentServiceClient service = CreateWebServiceInstance(_cashlessUrl, 30000);
             service.Open();
-
-            TransactionRequest raiseBalanceReq = DoTransactionRequest("", cents, token, _orderLines);
 
             try
             {
