@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SQLite;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -35,7 +36,7 @@ namespace ElvoDex.Tests
             Assert.Equal(300L, rows[0][1]);
             Assert.Equal("soup", rows[1][0]);
 
-            DataSet ds = db.Query("SELECT name FROM items", "items", new Dictionary<string, string> { { "Table", "Items" } });
+            DataSet ds = db.Query("SELECT name FROM items WHERE name <> '{none}'", "items", new Dictionary<string, string> { { "Table", "Items" } });
             Assert.Equal(3, ds.Tables["Items"].Rows.Count);
 
             // the file is encrypted, and the password opens it again
@@ -55,6 +56,8 @@ namespace ElvoDex.Tests
             Assert.ThrowsAny<Exception>(() => db.QueryNoResult("INSERT INTO items (name, amount) VALUES ('tea', {0})", 5));
             Assert.ThrowsAny<Exception>(() => db.Query("SELECT * FROM missing"));
             Assert.ThrowsAny<Exception>(() => db.Query("SELECT * FROM missing", "missing", new Dictionary<string, string>()));
+            // an error text with a brace in it reaches the caller as it is
+            Assert.Throws<SQLiteException>(() => db.QueryNoResult("UPDATE items SET amount = {{"));
 
             List<object[]> rows = db.Query("SELECT name, amount FROM items");
             Assert.Single(rows);

@@ -51,7 +51,7 @@ namespace Zalmetix.DB.SQLite
             string tableName,
             IDictionary<string, string> mapping)
         {
-            _tracer.TraceVerbose(query);
+            _tracer.TraceVerbose("{0}", query);
 
             using (var sqlCon = new SQLiteConnection(_connectionString))
             {
@@ -86,7 +86,7 @@ namespace Zalmetix.DB.SQLite
                         {
                             transaction.Rollback();
                             _tracer.TraceVerbose("rolled back");
-                            _tracer.TraceInfo(ex.Message);
+                            _tracer.TraceInfo("{0}", ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
                             throw;
                         }
@@ -132,7 +132,7 @@ namespace Zalmetix.DB.SQLite
                         {
                             transaction.Rollback();
                             _tracer.TraceVerbose("rolled back");
-                            _tracer.TraceInfo(ex.Message);
+                            _tracer.TraceInfo("{0}", ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
                             throw;
                         }
@@ -169,7 +169,7 @@ namespace Zalmetix.DB.SQLite
                         {
                             transaction.Rollback();
                             _tracer.TraceVerbose("rolled back");
-                            _tracer.TraceInfo(ex.Message);
+                            _tracer.TraceInfo("{0}", ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
                             throw;
                         }
@@ -214,7 +214,7 @@ namespace Zalmetix.DB.SQLite
 
                             sqlCmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", tablename, columns, values);
 
-                            _tracer.TraceVerbose(sqlCmd.CommandText);
+                            _tracer.TraceVerbose("{0}", sqlCmd.CommandText);
 
                             sqlCmd.ExecuteNonQuery();
                             transaction.Commit();
@@ -224,7 +224,7 @@ namespace Zalmetix.DB.SQLite
                         {
                             transaction.Rollback();
                             _tracer.TraceVerbose("rolled back");
-                            _tracer.TraceInfo(ex.Message);
+                            _tracer.TraceInfo("{0}", ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
                             throw;
                         }
@@ -287,7 +287,7 @@ namespace Zalmetix.DB.SQLite
                     {
                         transaction.Rollback();
                         _tracer.TraceVerbose("rolled back");
-                        _tracer.TraceInfo(ex.Message);
+                        _tracer.TraceInfo("{0}", ex.Message);
                         _tracer.TraceVerbose(ex.StackTrace);
                         throw;
                     }
@@ -337,7 +337,7 @@ namespace Zalmetix.DB.SQLite
 
                             sqlCmd.CommandText = rows.ToString();
 
-                            _tracer.TraceVerbose(sqlCmd.CommandText);
+                            _tracer.TraceVerbose("{0}", sqlCmd.CommandText);
 
                             sqlCmd.ExecuteNonQuery();
                             transaction.Commit();
@@ -347,7 +347,7 @@ namespace Zalmetix.DB.SQLite
                         {
                             transaction.Rollback();
                             _tracer.TraceVerbose("rolled back");
-                            _tracer.TraceInfo(ex.Message);
+                            _tracer.TraceInfo("{0}", ex.Message);
                             _tracer.TraceVerbose(ex.StackTrace);
                             throw;
                         }
